@@ -1,0 +1,6 @@
+namespace GT
+{
+    public class GtErrors
+    {
+    }
+}
