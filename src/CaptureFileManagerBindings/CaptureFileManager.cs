@@ -111,6 +111,11 @@ namespace CaptureFileManagerBindings
     {
         unsafe ManagerHandle* _pHandle;
 
+        public unsafe StorageManager()
+        {
+            _pHandle = CaptureFileManagerExtern.CreateManager();
+        }
+
         /// <summary>
         /// The field is read once into a local so the null check and the call use the same pointer.
         /// Returns false when there is no manager handle, as after Dispose.
