@@ -2,7 +2,7 @@ using GT;
 using CaptureFilesStorage;
 using Playback;
 
-internal class Module1
+internal partial class Module1
 {
     /// <summary>
     /// A type passes when every public field is a primitive, an enum or a value type that itself
