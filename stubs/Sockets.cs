@@ -1,23 +1,20 @@
 // Stand-ins for the native socket, mutex and queue types of the RPC callback target. The callback
 // connection keeps a handle of the stream that the target server's callbacks arrive on.
 using System.IO;
-using System.Runtime.InteropServices;
 
 namespace rpc_stub
 {
-    /// <summary>The callback connection from the target server: a handle of its stream.</summary>
+    /// <summary>
+    /// The callback connection from the target server: a handle of its stream, laid out as the
+    /// client runtime's connection that it wraps.
+    /// </summary>
     public struct RPCSocket
     {
-        GCHandle m_stream;
+        RPCClientSocket m_connection;
 
-        public Stream Stream { get { return (Stream)m_stream.Target; } }
+        public Stream Stream { get { return m_connection.Stream; } }
 
-        public static unsafe RPCSocket* Create(Stream stream)
-        {
-            RPCSocket* socket = (RPCSocket*)Marshal.AllocHGlobal(sizeof(RPCSocket));
-            socket->m_stream = GCHandle.Alloc(stream);
-            return socket;
-        }
+        public static unsafe RPCSocket* Create(Stream stream) { return (RPCSocket*)RPCClientSocket.Create(stream); }
     }
 
     /// <summary>The keep-alive socket; opaque here.</summary>
