@@ -414,25 +414,31 @@ internal partial class Module1
         // A null encoding writes UTF-8 and leaves the encoding attribute out of the declaration.
         // An existing file at this path is overwritten.
         System.Xml.XmlTextWriter writer = new System.Xml.XmlTextWriter(in_ReportName, null);
-        writer.Formatting = System.Xml.Formatting.Indented;
-        writer.Indentation = 4;
-        writer.WriteStartDocument();
-        if (description != null)
+        try
         {
-            System.Xml.XmlNode descriptionNode = in_errorDocument.CreateNode(System.Xml.XmlNodeType.Element, "Description", "");
-            // The newlines around the text put the description on lines of its own in the indented
-            // output.
-            descriptionNode.AppendChild(in_errorDocument.CreateWhitespace(System.Environment.NewLine));
-            descriptionNode.AppendChild(in_errorDocument.CreateTextNode(description));
-            descriptionNode.AppendChild(in_errorDocument.CreateWhitespace(System.Environment.NewLine));
-            // The node is appended under the document's first child, which must already exist. The
-            // caller's document is changed in place, so writing the same document twice adds a
-            // second Description element.
-            in_errorDocument.FirstChild.AppendChild(descriptionNode);
+            writer.Formatting = System.Xml.Formatting.Indented;
+            writer.Indentation = 4;
+            writer.WriteStartDocument();
+            if (description != null)
+            {
+                System.Xml.XmlNode descriptionNode = in_errorDocument.CreateNode(System.Xml.XmlNodeType.Element, "Description", "");
+                // The newlines around the text put the description on lines of its own in the indented
+                // output.
+                descriptionNode.AppendChild(in_errorDocument.CreateWhitespace(System.Environment.NewLine));
+                descriptionNode.AppendChild(in_errorDocument.CreateTextNode(description));
+                descriptionNode.AppendChild(in_errorDocument.CreateWhitespace(System.Environment.NewLine));
+                // The node is appended under the document's first child, which must already exist. The
+                // caller's document is changed in place, so writing the same document twice adds a
+                // second Description element.
+                in_errorDocument.FirstChild.AppendChild(descriptionNode);
+            }
+            in_errorDocument.WriteTo(writer);
+            writer.WriteEndDocument();
         }
-        in_errorDocument.WriteTo(writer);
-        writer.WriteEndDocument();
-        writer.Close();
+        finally
+        {
+            writer.Close();
+        }
     }
 
     internal static System.Xml.XmlNode CreateErrorNode(System.Xml.XmlDataDocument doc, GT.ManagedException ex)
