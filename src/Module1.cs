@@ -50,103 +50,103 @@ internal partial class Module1
     internal static unsafe _GT_RETURN Invoke(gt* s, RPCClientSocket* socket, ref Playback.EntryInfo[] arg0, ref byte[] arg1, ref GT.ManagedException arg2)
     {
         NullType none = default(NullType);
-        return bde((hy*)s, socket, ref arg0, ref arg1, ref arg2, none, none, none, none, none, none, none);
+        return InvokeRemote((hy*)s, socket, ref arg0, ref arg1, ref arg2, none, none, none, none, none, none, none);
     }
 
     internal static unsafe _GT_RETURN Invoke(gu* s, RPCClientSocket* socket, ref Playback.EntryInfo[] arg0, ref byte[] arg1, ref GT.ManagedException arg2)
     {
         NullType none = default(NullType);
-        return bdf((hz*)s, socket, ref arg0, ref arg1, ref arg2, none, none, none, none, none, none, none);
+        return InvokeRemote((hz*)s, socket, ref arg0, ref arg1, ref arg2, none, none, none, none, none, none, none);
     }
 
     internal static unsafe void Invoke(gv* s, RPCClientSocket* socket, uint arg0)
     {
         NullType none = default(NullType);
-        bdg((ia*)s, socket, arg0, none, none, none, none, none, none, none, none, none);
+        InvokeRemote((ia*)s, socket, arg0, none, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe void Invoke(gw* s, RPCClientSocket* socket, uint arg0, uint arg1)
     {
         NullType none = default(NullType);
-        bdh((ib*)s, socket, arg0, arg1, none, none, none, none, none, none, none, none);
+        InvokeRemote((ib*)s, socket, arg0, arg1, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe void Invoke(gx* s, RPCClientSocket* socket, bool* arg0)
     {
         NullType none = default(NullType);
-        bdi((ic*)s, socket, arg0, none, none, none, none, none, none, none, none, none);
+        InvokeRemote((ic*)s, socket, arg0, none, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe _GT_RETURN Invoke(gy* s, RPCClientSocket* socket, uint arg0, uint arg1, ref byte[] arg2, ref GT.ManagedException arg3)
     {
         NullType none = default(NullType);
-        return bdl((ih*)s, socket, arg0, arg1, ref arg2, ref arg3, none, none, none, none, none, none);
+        return InvokeRemote((ih*)s, socket, arg0, arg1, ref arg2, ref arg3, none, none, none, none, none, none);
     }
 
     internal static unsafe void Invoke(gz* s, RPCClientSocket* socket, ref uint[] arg0)
     {
         NullType none = default(NullType);
-        bdm((ii*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
+        InvokeRemote((ii*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe void Invoke(ha* s, RPCClientSocket* socket, ref GT_METRIC_SUPPORT_EX[] arg0)
     {
         NullType none = default(NullType);
-        bdp((il*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
+        InvokeRemote((il*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe void Invoke(hb* s, RPCClientSocket* socket, ref uint[] arg0)
     {
         NullType none = default(NullType);
-        bdq((im*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
+        InvokeRemote((im*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe void Invoke(hc* s, RPCClientSocket* socket, GT.ENTRY_TYPE arg0, ushort arg1, uint arg2, uint arg3)
     {
         NullType none = default(NullType);
-        bdr((io*)s, socket, arg0, arg1, arg2, arg3, none, none, none, none, none, none);
+        InvokeRemote((io*)s, socket, arg0, arg1, arg2, arg3, none, none, none, none, none, none);
     }
 
     internal static unsafe void Invoke(hd* s, RPCClientSocket* socket, ref Playback.Entry[] arg0)
     {
         NullType none = default(NullType);
-        bdt((iq*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
+        InvokeRemote((iq*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe void Invoke(he* s, RPCClientSocket* socket, ref Playback.Entry[] arg0)
     {
         NullType none = default(NullType);
-        bdu((ir*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
+        InvokeRemote((ir*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe void Invoke(hf* s, RPCClientSocket* socket, ref GT.FILE_INFO arg0)
     {
         NullType none = default(NullType);
-        bdv((it*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
+        InvokeRemote((it*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe void Invoke(hg* s, RPCClientSocket* socket, ref string arg0)
     {
         NullType none = default(NullType);
-        bdw((iu*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
+        InvokeRemote((iu*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe void Invoke(hh* s, RPCClientSocket* socket, ref GT.FILE_INFO arg0)
     {
         NullType none = default(NullType);
-        bdx((iv*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
+        InvokeRemote((iv*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe void Invoke(hi* s, RPCClientSocket* socket)
     {
         NullType none = default(NullType);
-        bdy((iw*)s, socket, none, none, none, none, none, none, none, none, none, none);
+        InvokeRemote((iw*)s, socket, none, none, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe _GT_RETURN Invoke(hj* s, RPCClientSocket* socket, ref string arg0, uint arg1, ref GT.ManagedException arg2)
     {
         NullType none = default(NullType);
-        return bdz((ix*)s, socket, ref arg0, arg1, ref arg2, none, none, none, none, none, none, none);
+        return InvokeRemote((ix*)s, socket, ref arg0, arg1, ref arg2, none, none, none, none, none, none, none);
     }
 
     /// <summary>
@@ -155,85 +155,85 @@ internal partial class Module1
     internal static unsafe void Invoke(hk* s, RPCClientSocket* socket, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool arg0)
     {
         NullType none = default(NullType);
-        bea((iy*)s, socket, arg0, none, none, none, none, none, none, none, none, none);
+        InvokeRemote((iy*)s, socket, arg0, none, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe void Invoke(hl* s, RPCClientSocket* socket)
     {
         NullType none = default(NullType);
-        beb((iz*)s, socket, none, none, none, none, none, none, none, none, none, none);
+        InvokeRemote((iz*)s, socket, none, none, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe _GT_RETURN Invoke(hm* s, RPCClientSocket* socket, ulong arg0, ref byte[] arg1, ref GT.ManagedException arg2)
     {
         NullType none = default(NullType);
-        return bec((ja*)s, socket, arg0, ref arg1, ref arg2, none, none, none, none, none, none, none);
+        return InvokeRemote((ja*)s, socket, arg0, ref arg1, ref arg2, none, none, none, none, none, none, none);
     }
 
     internal static unsafe _GT_RETURN Invoke(hn* s, RPCClientSocket* socket, ulong arg0, uint arg1, ref byte[] arg2, ref GT.ManagedException arg3)
     {
         NullType none = default(NullType);
-        return bed((jb*)s, socket, arg0, arg1, ref arg2, ref arg3, none, none, none, none, none, none);
+        return InvokeRemote((jb*)s, socket, arg0, arg1, ref arg2, ref arg3, none, none, none, none, none, none);
     }
 
     internal static unsafe void Invoke(ho* s, RPCClientSocket* socket, ref string arg0)
     {
         NullType none = default(NullType);
-        bee((jc*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
+        InvokeRemote((jc*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe void Invoke(hp* s, RPCClientSocket* socket, ref string arg0)
     {
         NullType none = default(NullType);
-        bef((jd*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
+        InvokeRemote((jd*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe void Invoke(hq* s, RPCClientSocket* socket, ref string arg0, ref string arg1)
     {
         NullType none = default(NullType);
-        beg((je*)s, socket, ref arg0, ref arg1, none, none, none, none, none, none, none, none);
+        InvokeRemote((je*)s, socket, ref arg0, ref arg1, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe void Invoke(hr* s, RPCClientSocket* socket)
     {
         NullType none = default(NullType);
-        beh((jf*)s, socket, none, none, none, none, none, none, none, none, none, none);
+        InvokeRemote((jf*)s, socket, none, none, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe void Invoke(hs* s, RPCClientSocket* socket, ref CacheManager.CachedFile[] arg0)
     {
         NullType none = default(NullType);
-        bei((jg*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
+        InvokeRemote((jg*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe void Invoke(ht* s, RPCClientSocket* socket, ref string arg0)
     {
         NullType none = default(NullType);
-        bej((jh*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
+        InvokeRemote((jh*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe _GT_RETURN Invoke(hu* s, RPCClientSocket* socket, ref GT_SYSTEM_INFO arg0, ref GT.ManagedException arg1)
     {
         NullType none = default(NullType);
-        return bek((ji*)s, socket, ref arg0, ref arg1, none, none, none, none, none, none, none, none);
+        return InvokeRemote((ji*)s, socket, ref arg0, ref arg1, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe _GT_RETURN Invoke(hv* s, RPCClientSocket* socket, ref GT.ManagedException arg0)
     {
         NullType none = default(NullType);
-        return bel((jj*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
+        return InvokeRemote((jj*)s, socket, ref arg0, none, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe _GT_RETURN Invoke(hw* s, RPCClientSocket* socket, ref GT_DEVICE_CONFIG arg0, ref GT.ManagedException arg1)
     {
         NullType none = default(NullType);
-        return bem((jk*)s, socket, ref arg0, ref arg1, none, none, none, none, none, none, none, none);
+        return InvokeRemote((jk*)s, socket, ref arg0, ref arg1, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe _GT_RETURN Invoke(hx* s, RPCClientSocket* socket, ref GT_VERSION_INFO arg0, ref GT.ManagedException arg1)
     {
         NullType none = default(NullType);
-        return ben((jl*)s, socket, ref arg0, ref arg1, none, none, none, none, none, none, none, none);
+        return InvokeRemote((jl*)s, socket, ref arg0, ref arg1, none, none, none, none, none, none, none, none);
     }
 
     internal static unsafe uint GetArraySize(ref Playback.EntryInfo[] arg)

@@ -43,37 +43,38 @@ public struct jl { }
 
 internal unsafe partial class Module1
 {
-    static _GT_RETURN bde(hy* s, RPCClientSocket* socket, ref Playback.EntryInfo[] arg0, ref byte[] arg1, ref GT.ManagedException arg2, params NullType[] none) { return Call(s, socket, arg0, arg1); }
-    static _GT_RETURN bdf(hz* s, RPCClientSocket* socket, ref Playback.EntryInfo[] arg0, ref byte[] arg1, ref GT.ManagedException arg2, params NullType[] none) { return Call(s, socket, arg0, arg1); }
-    static void bdg(ia* s, RPCClientSocket* socket, uint arg0, params NullType[] none) { Call(s, socket, arg0); }
-    static void bdh(ib* s, RPCClientSocket* socket, uint arg0, uint arg1, params NullType[] none) { Call(s, socket, arg0, arg1); }
-    static void bdi(ic* s, RPCClientSocket* socket, bool* arg0, params NullType[] none) { Call(s, socket, *arg0); }
-    static _GT_RETURN bdl(ih* s, RPCClientSocket* socket, uint arg0, uint arg1, ref byte[] arg2, ref GT.ManagedException arg3, params NullType[] none) { return Call(s, socket, arg0, arg1, arg2); }
-    static void bdm(ii* s, RPCClientSocket* socket, ref uint[] arg0, params NullType[] none) { Call(s, socket, arg0); }
-    static void bdp(il* s, RPCClientSocket* socket, ref GT_METRIC_SUPPORT_EX[] arg0, params NullType[] none) { Call(s, socket, arg0); }
-    static void bdq(im* s, RPCClientSocket* socket, ref uint[] arg0, params NullType[] none) { Call(s, socket, arg0); }
-    static void bdr(io* s, RPCClientSocket* socket, GT.ENTRY_TYPE arg0, ushort arg1, uint arg2, uint arg3, params NullType[] none) { Call(s, socket, arg0, arg1, arg2, arg3); }
-    static void bdt(iq* s, RPCClientSocket* socket, ref Playback.Entry[] arg0, params NullType[] none) { Call(s, socket, arg0); }
-    static void bdu(ir* s, RPCClientSocket* socket, ref Playback.Entry[] arg0, params NullType[] none) { Call(s, socket, arg0); }
-    static void bdv(it* s, RPCClientSocket* socket, ref GT.FILE_INFO arg0, params NullType[] none) { Call(s, socket, arg0); }
-    static void bdw(iu* s, RPCClientSocket* socket, ref string arg0, params NullType[] none) { Call(s, socket, arg0); }
-    static void bdx(iv* s, RPCClientSocket* socket, ref GT.FILE_INFO arg0, params NullType[] none) { Call(s, socket, arg0); }
-    static void bdy(iw* s, RPCClientSocket* socket, params NullType[] none) { Call(s, socket); }
-    static _GT_RETURN bdz(ix* s, RPCClientSocket* socket, ref string arg0, uint arg1, ref GT.ManagedException arg2, params NullType[] none) { return Call(s, socket, arg0, arg1); }
-    static void bea(iy* s, RPCClientSocket* socket, bool arg0, params NullType[] none) { Call(s, socket, arg0); }
-    static void beb(iz* s, RPCClientSocket* socket, params NullType[] none) { Call(s, socket); }
-    static _GT_RETURN bec(ja* s, RPCClientSocket* socket, ulong arg0, ref byte[] arg1, ref GT.ManagedException arg2, params NullType[] none) { return Call(s, socket, arg0, arg1); }
-    static _GT_RETURN bed(jb* s, RPCClientSocket* socket, ulong arg0, uint arg1, ref byte[] arg2, ref GT.ManagedException arg3, params NullType[] none) { return Call(s, socket, arg0, arg1, arg2); }
-    static void bee(jc* s, RPCClientSocket* socket, ref string arg0, params NullType[] none) { Call(s, socket, arg0); }
-    static void bef(jd* s, RPCClientSocket* socket, ref string arg0, params NullType[] none) { Call(s, socket, arg0); }
-    static void beg(je* s, RPCClientSocket* socket, ref string arg0, ref string arg1, params NullType[] none) { Call(s, socket, arg0, arg1); }
-    static void beh(jf* s, RPCClientSocket* socket, params NullType[] none) { Call(s, socket); }
-    static void bei(jg* s, RPCClientSocket* socket, ref CacheManager.CachedFile[] arg0, params NullType[] none) { Call(s, socket, arg0); }
-    static void bej(jh* s, RPCClientSocket* socket, ref string arg0, params NullType[] none) { Call(s, socket, arg0); }
-    static _GT_RETURN bek(ji* s, RPCClientSocket* socket, ref GT_SYSTEM_INFO arg0, ref GT.ManagedException arg1, params NullType[] none) { return Call(s, socket, arg0); }
-    static _GT_RETURN bel(jj* s, RPCClientSocket* socket, ref GT.ManagedException arg0, params NullType[] none) { return Call(s, socket); }
-    static _GT_RETURN bem(jk* s, RPCClientSocket* socket, ref GT_DEVICE_CONFIG arg0, ref GT.ManagedException arg1, params NullType[] none) { return Call(s, socket, arg0); }
-    static _GT_RETURN ben(jl* s, RPCClientSocket* socket, ref GT_VERSION_INFO arg0, ref GT.ManagedException arg1, params NullType[] none) { return Call(s, socket, arg0); }
+    // The client runtime's call of each method stub on the target server.
+    static _GT_RETURN InvokeRemote(hy* s, RPCClientSocket* socket, ref Playback.EntryInfo[] arg0, ref byte[] arg1, ref GT.ManagedException arg2, params NullType[] none) { return Call(s, socket, arg0, arg1); }
+    static _GT_RETURN InvokeRemote(hz* s, RPCClientSocket* socket, ref Playback.EntryInfo[] arg0, ref byte[] arg1, ref GT.ManagedException arg2, params NullType[] none) { return Call(s, socket, arg0, arg1); }
+    static void InvokeRemote(ia* s, RPCClientSocket* socket, uint arg0, params NullType[] none) { Call(s, socket, arg0); }
+    static void InvokeRemote(ib* s, RPCClientSocket* socket, uint arg0, uint arg1, params NullType[] none) { Call(s, socket, arg0, arg1); }
+    static void InvokeRemote(ic* s, RPCClientSocket* socket, bool* arg0, params NullType[] none) { Call(s, socket, *arg0); }
+    static _GT_RETURN InvokeRemote(ih* s, RPCClientSocket* socket, uint arg0, uint arg1, ref byte[] arg2, ref GT.ManagedException arg3, params NullType[] none) { return Call(s, socket, arg0, arg1, arg2); }
+    static void InvokeRemote(ii* s, RPCClientSocket* socket, ref uint[] arg0, params NullType[] none) { Call(s, socket, arg0); }
+    static void InvokeRemote(il* s, RPCClientSocket* socket, ref GT_METRIC_SUPPORT_EX[] arg0, params NullType[] none) { Call(s, socket, arg0); }
+    static void InvokeRemote(im* s, RPCClientSocket* socket, ref uint[] arg0, params NullType[] none) { Call(s, socket, arg0); }
+    static void InvokeRemote(io* s, RPCClientSocket* socket, GT.ENTRY_TYPE arg0, ushort arg1, uint arg2, uint arg3, params NullType[] none) { Call(s, socket, arg0, arg1, arg2, arg3); }
+    static void InvokeRemote(iq* s, RPCClientSocket* socket, ref Playback.Entry[] arg0, params NullType[] none) { Call(s, socket, arg0); }
+    static void InvokeRemote(ir* s, RPCClientSocket* socket, ref Playback.Entry[] arg0, params NullType[] none) { Call(s, socket, arg0); }
+    static void InvokeRemote(it* s, RPCClientSocket* socket, ref GT.FILE_INFO arg0, params NullType[] none) { Call(s, socket, arg0); }
+    static void InvokeRemote(iu* s, RPCClientSocket* socket, ref string arg0, params NullType[] none) { Call(s, socket, arg0); }
+    static void InvokeRemote(iv* s, RPCClientSocket* socket, ref GT.FILE_INFO arg0, params NullType[] none) { Call(s, socket, arg0); }
+    static void InvokeRemote(iw* s, RPCClientSocket* socket, params NullType[] none) { Call(s, socket); }
+    static _GT_RETURN InvokeRemote(ix* s, RPCClientSocket* socket, ref string arg0, uint arg1, ref GT.ManagedException arg2, params NullType[] none) { return Call(s, socket, arg0, arg1); }
+    static void InvokeRemote(iy* s, RPCClientSocket* socket, bool arg0, params NullType[] none) { Call(s, socket, arg0); }
+    static void InvokeRemote(iz* s, RPCClientSocket* socket, params NullType[] none) { Call(s, socket); }
+    static _GT_RETURN InvokeRemote(ja* s, RPCClientSocket* socket, ulong arg0, ref byte[] arg1, ref GT.ManagedException arg2, params NullType[] none) { return Call(s, socket, arg0, arg1); }
+    static _GT_RETURN InvokeRemote(jb* s, RPCClientSocket* socket, ulong arg0, uint arg1, ref byte[] arg2, ref GT.ManagedException arg3, params NullType[] none) { return Call(s, socket, arg0, arg1, arg2); }
+    static void InvokeRemote(jc* s, RPCClientSocket* socket, ref string arg0, params NullType[] none) { Call(s, socket, arg0); }
+    static void InvokeRemote(jd* s, RPCClientSocket* socket, ref string arg0, params NullType[] none) { Call(s, socket, arg0); }
+    static void InvokeRemote(je* s, RPCClientSocket* socket, ref string arg0, ref string arg1, params NullType[] none) { Call(s, socket, arg0, arg1); }
+    static void InvokeRemote(jf* s, RPCClientSocket* socket, params NullType[] none) { Call(s, socket); }
+    static void InvokeRemote(jg* s, RPCClientSocket* socket, ref CacheManager.CachedFile[] arg0, params NullType[] none) { Call(s, socket, arg0); }
+    static void InvokeRemote(jh* s, RPCClientSocket* socket, ref string arg0, params NullType[] none) { Call(s, socket, arg0); }
+    static _GT_RETURN InvokeRemote(ji* s, RPCClientSocket* socket, ref GT_SYSTEM_INFO arg0, ref GT.ManagedException arg1, params NullType[] none) { return Call(s, socket, arg0); }
+    static _GT_RETURN InvokeRemote(jj* s, RPCClientSocket* socket, ref GT.ManagedException arg0, params NullType[] none) { return Call(s, socket); }
+    static _GT_RETURN InvokeRemote(jk* s, RPCClientSocket* socket, ref GT_DEVICE_CONFIG arg0, ref GT.ManagedException arg1, params NullType[] none) { return Call(s, socket, arg0); }
+    static _GT_RETURN InvokeRemote(jl* s, RPCClientSocket* socket, ref GT_VERSION_INFO arg0, ref GT.ManagedException arg1, params NullType[] none) { return Call(s, socket, arg0); }
 
     /// <summary>
     /// Sends the stub's name and the arguments, and returns the target server's answer.
