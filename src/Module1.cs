@@ -245,7 +245,7 @@ internal partial class Module1
             if (IsBlittable(typeof(Playback.EntryInfo)))
             {
                 // The long product is cast to uint, so totals of 4 GiB or more wrap.
-                size = (uint)(arg.Length * (long)(uint)sizeof(Playback.EntryInfo) + 4L);
+                size = (uint)(arg.Length * (long)sizeof(Playback.EntryInfo) + 4L);
             }
             else if (arg.Length > 0)
             {
@@ -300,7 +300,7 @@ internal partial class Module1
         {
             if (IsBlittable(typeof(Playback.Entry)))
             {
-                size = (uint)(arg.Length * (long)(uint)sizeof(Playback.Entry) + 4L);
+                size = (uint)(arg.Length * (long)sizeof(Playback.Entry) + 4L);
             }
             else if (arg.Length > 0)
             {

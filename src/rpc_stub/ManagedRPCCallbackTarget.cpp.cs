@@ -57,7 +57,7 @@ namespace rpc_stub
 
                 if (in_numSamples < currentNumSamples)
                 {
-                    for (uint i = (uint)in_numSamples; i < m_samples.Length; i++)
+                    for (uint i = in_numSamples; i < m_samples.Length; i++)
                     {
                         m_sampleBufferPool.Push(m_samples[i]);
                     }
@@ -238,7 +238,7 @@ namespace rpc_stub
         {
             if (null != m_thread)
             {
-                throw new ManagedException((int)MANAGED_ERROR_CLASS.RPC_ERROR, (int)MANAGED_RETURN.RPC_CALLBACK_TARGET_ALREADY_STARTED, "ManagedRPCCallbackTarget::Start called, but buffering was already started.", "C:\\jenkins\\workspace\\gpa_legacy_component_2\\Utils\\Legacy\\gpautils2\\rpc_stub\\ManagedRPCCallbackTarget.cpp", 154);
+                throw new ManagedException(MANAGED_ERROR_CLASS.RPC_ERROR, MANAGED_RETURN.RPC_CALLBACK_TARGET_ALREADY_STARTED, "ManagedRPCCallbackTarget::Start called, but buffering was already started.", "C:\\jenkins\\workspace\\gpa_legacy_component_2\\Utils\\Legacy\\gpautils2\\rpc_stub\\ManagedRPCCallbackTarget.cpp", 154);
             }
 
             m_socket = in_socket;
