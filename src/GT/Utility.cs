@@ -7,7 +7,7 @@ namespace GT {
 		/// <summary>
 		/// The revision is a constant, not read from a file.
 		/// </summary>
-		public unsafe static UInt32 GetCaptureFileRevision() {
+		public static UInt32 GetCaptureFileRevision() {
             return 3;
 		}
 

@@ -51,26 +51,23 @@ namespace rpc_stub
         /// </summary>
         void ResizeActiveSamples(uint in_numSamples)
         {
-            unsafe
-            {
-                int currentNumSamples = m_samples.Length;
+            int currentNumSamples = m_samples.Length;
 
-                if (in_numSamples < currentNumSamples)
+            if (in_numSamples < currentNumSamples)
+            {
+                for (uint i = in_numSamples; i < m_samples.Length; i++)
                 {
-                    for (uint i = in_numSamples; i < m_samples.Length; i++)
-                    {
-                        m_sampleBufferPool.Push(m_samples[i]);
-                    }
-                    Array.Resize(ref m_samples, (int)in_numSamples);
+                    m_sampleBufferPool.Push(m_samples[i]);
                 }
-                else if (in_numSamples > currentNumSamples)
+                Array.Resize(ref m_samples, (int)in_numSamples);
+            }
+            else if (in_numSamples > currentNumSamples)
+            {
+                uint previousNumSamples = (uint)currentNumSamples;
+                Array.Resize(ref m_samples, (int)in_numSamples);
+                for (uint i = previousNumSamples; i < in_numSamples; i++)
                 {
-                    uint previousNumSamples = (uint)currentNumSamples;
-                    Array.Resize(ref m_samples, (int)in_numSamples);
-                    for (uint i = previousNumSamples; i < in_numSamples; i++)
-                    {
-                        m_samples[i] = m_sampleBufferPool.Pop();
-                    }
+                    m_samples[i] = m_sampleBufferPool.Pop();
                 }
             }
         }
@@ -257,7 +254,7 @@ namespace rpc_stub
         /// <summary>
         /// Does nothing when no exception handler is set. The handler runs on the calling thread.
         /// </summary>
-        unsafe public void SendErrorCallback(ManagedException in_Error)
+        public void SendErrorCallback(ManagedException in_Error)
         {
             if (null != m_exceptionHandler)
             {
